@@ -1,0 +1,5 @@
+using System.Windows;
+namespace EmailChecker {
+	public partial class App : Application {
+	}
+}

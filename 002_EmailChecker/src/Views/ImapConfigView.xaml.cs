@@ -1,0 +1,160 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using Common;
+using EmailChecker.Models;
+using ImapX;
+
+namespace EmailChecker.Views
+{
+    /// <summary>
+    /// Interaction logic for IMAPConfigView.xaml
+    /// </summary>
+    public partial class ImapConfigView : UserControl
+    {
+        public delegate void ClosedEvent(object sender);
+        public event ClosedEvent Closed;
+        
+        public bool saved;
+        public bool deleted;
+
+        bool isNew;
+        bool init;
+        Beállítások.IMAPAdat data;
+
+        public ImapConfigView()
+        {
+            InitializeComponent();
+
+            this.credExp.Header = Texts.Get("imapsettings_credentials");
+            this.hostL.Text = Texts.Get("imapsettings_host");
+            this.portL.Text = Texts.Get("imapsettings_port");
+            this.userL.Text = Texts.Get("imapsettings_username");
+            this.passwL.Text = Texts.Get("imapsettings_password");
+            this.commonExp.Header = Texts.Get("imapsettings_other");
+            this.intervalL.Text = Texts.Get("imapsettings_checking_interval");
+            this.secL.Text = Texts.Get("imapsettings_sec");
+            this.activeL.Text = Texts.Get("imapsettings_active");
+            this.saveB.Content = Texts.Get("imapsettings_save");
+            this.delB.Content = Texts.Get("imapsettings_delete");
+            this.hostCB.Items.Add("imap.gmail.com");
+            if (Statics.languageMode == "hu")
+            {
+                this.hostCB.Items.Add("imap.citromail.hu");
+                this.hostCB.Items.Add("imap.indamail.hu");
+            }
+        }
+
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            // Full select at gain of focus
+            foreach (TextBox tb in Common.Controls.FindVisualChildren<TextBox>(this))
+            {
+                tb.GotFocus += delegate(object s, RoutedEventArgs re)
+                {
+                    (s as TextBox).SelectAll();
+                    e.Handled = true;
+                };
+            }
+            try
+            {
+                this.hostCB.Focus();
+            }
+            catch { }
+        }
+
+        public void Init(Beállítások.IMAPAdat data, bool isNew = false)
+        {
+            init = true;
+            this.data = data;
+            this.isNew = isNew;
+            this.hostCB.Text = data.szerver;
+            this.portTB.Text = data.port.ToString();
+            this.sslCB.IsChecked = data.ssl;
+            this.userTB.Text = data.felh;
+            this.pwdTB.Password = data.jelszó;
+            this.intervalTB.Text = data.intervalSec.ToString();
+            this.activeCB.IsChecked = data.aktív;
+            if (isNew)
+            {
+                this.delB.Visibility = Visibility.Collapsed;
+            }
+            init = false;
+        }
+
+        private void saveB_Click(object sender, RoutedEventArgs e)
+        {
+            data.szerver = hostCB.Text;
+            int num = 0;
+            if(!int.TryParse(portTB.Text, out num))
+            {
+                num = 143;
+            }
+            data.port = num;
+            data.ssl = this.sslCB.IsChecked.Value;
+            data.felh = userTB.Text;
+            data.jelszó = pwdTB.Password;
+            num = 0;
+            if (!int.TryParse(intervalTB.Text, out num))
+            {
+                num = 300;
+            }
+            data.intervalSec = num;
+            data.aktív = activeCB.IsChecked.Value;
+
+            this.saved = true;
+            this.Closed(this);
+        }
+
+        private void delB_Click(object sender, RoutedEventArgs e)
+        {
+            if(MessageBox.Show(Texts.Get("sure_delete"),"",MessageBoxButton.YesNo,MessageBoxImage.Question) != MessageBoxResult.Yes)
+            {
+                return;
+            }
+            this.deleted = true;
+            this.Closed(this);
+        }
+
+        private void HostChanged()
+        {
+            if (init) return;
+
+            if (hostCB.Text == "imap.gmail.com")
+            {
+                this.portTB.Text = "993";
+                this.sslCB.IsChecked = true;
+            }
+            else if(hostCB.Text == "imap.citromail.hu")
+            {
+                this.portTB.Text = "143";
+                this.sslCB.IsChecked = false;
+            }
+            else if (hostCB.Text == "imap.indamail.hu")
+            {
+                this.portTB.Text = "143";
+                this.sslCB.IsChecked = false;
+            }
+            else
+            {
+                this.portTB.Text = "143";
+                this.sslCB.IsChecked = false;
+            }
+        }
+
+        private void hostCB_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            HostChanged();
+        }
+
+        private void hostCB_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            HostChanged();
+        }
+
+        private void hostCB_DropDownClosed(object sender, EventArgs e)
+        {
+            HostChanged();
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+using System.Management;
+using System.Runtime.InteropServices;
+
+namespace EmailChecker {
+    public class Win32 {
+        [DllImport("KERNEL32.DLL", EntryPoint="SetProcessWorkingSetSize", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        internal static extern bool SetProcessWorkingSetSize(IntPtr pProcess, int dwMinimumWorkingSetSize, int dwMaximumWorkingSetSize);
+        [DllImport("KERNEL32.DLL", EntryPoint="GetCurrentProcess", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        internal static extern IntPtr GetCurrentProcess();
+
+        public static void MinimizeRelease()
+        {
+            IntPtr handle = GetCurrentProcess();
+            SetProcessWorkingSetSize(handle, -1, -1);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+        }
+
+        public static string GetBIOSSerial()
+        {
+            string serial = "";
+            try
+            {
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT SerialNumber FROM Win32_BIOS");
+                foreach (ManagementObject bios in searcher.Get())
+                {
+                    serial = bios["SerialNumber"].ToString();
+                }
+                return serial;
+            }
+            catch(Exception)
+            {
+                return serial;
+            }
+        }
+    }
+}
