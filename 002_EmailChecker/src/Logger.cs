@@ -15,6 +15,16 @@ namespace EmailChecker
 
         public static void Log(string str)
         {
+            lock (lockObj)
+            {
+                try
+                {
+                    File.AppendAllText(logfile, DateTime.Now.ToString("yyyy. MM. dd. HH:mm:ss") + " " + str + Environment.NewLine);
+                }
+                catch
+                {
+                }
+            }
         }
     }
 }

@@ -4,12 +4,10 @@ using System.Threading;
 using System.Timers;
 using ImapX;
 using ImapX.Enums;
-using LumiSoft.Net.IMAP;
-using LumiSoft.Net.IMAP.Client;
 using LumiSoft.Net.Mail;
 using LumiSoft.Net.POP3.Client;
-using LumiSoft.Net.TCP;
 using Timer = System.Timers.Timer;
+using Common;
 
 namespace EmailChecker.Models
 {

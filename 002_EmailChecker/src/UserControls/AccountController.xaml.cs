@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 
 using EmailChecker.Models;
+using Common;
 
 namespace EmailChecker.UserControls
 {

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using EmailChecker.Models;
 using EmailChecker.Views;
+using Common;
 
 namespace EmailChecker.UserControls
 {

@@ -9,8 +9,9 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using EmailChecker.Models;
-using EmailChecker.Models.Beállítások;
+using static EmailChecker.Models.Beállítások;
 using EmailChecker.Windows;
+using Common;
 
 namespace EmailChecker.UserControls {
     public partial class EmailList : UserControl {

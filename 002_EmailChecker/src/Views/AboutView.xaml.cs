@@ -4,6 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Navigation;
 using System.Diagnostics;
+using Common;
 
 namespace EmailChecker.Views {
     /// <summary>

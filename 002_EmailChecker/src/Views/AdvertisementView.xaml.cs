@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Navigation;
 using System.Diagnostics;
+using Common;
 
 namespace EmailChecker.Views {
     /// <summary>

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Common;
 namespace EmailChecker.Windows {
 	/// <summary>
 	/// Interaction logic for CloseWindow.xaml

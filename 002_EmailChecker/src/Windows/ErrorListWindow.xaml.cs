@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using EmailChecker.Models;
+using Common;
 namespace EmailChecker.Windows {
 	/// <summary>
 	/// Interaction logic for ErrorListWindow.xaml

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using EmailChecker.Presenters;
+using Common;
 namespace EmailChecker.Windows {
 	/// <summary>
 	/// Interaction logic for PasswordWindow.xaml
