@@ -25,6 +25,7 @@ namespace Common
             { "acontroller_watch", new[] { "Levelek megtekintése", "Show mails" } },
             { "acontrollerlist_add", new[] { "IMAP fiók hozzáadása", "Add IMAP account" } },
             { "acontrollerlist_add2", new[] { "POP3 fiók hozzáadása", "Add POP3 account" } },
+            { "acontrollerlist_about", new[] { "Névjegy", "About" } },
             { "acontrollerlist_config", new[] { "Beállítások", "Settings" } },
             { "acontrollerlist_imap_config", new[] { "IMAP fiók beállításai", "IMAP account settings" } },
             { "acontrollerlist_lock", new[] { "Zárolás", "Lock" } },

@@ -41,6 +41,7 @@ namespace EmailChecker.UserControls
 			add2BImg.ToolTip = Texts.Get("acontrollerlist_add2");
 			lockBImg.ToolTip = Texts.Get("acontrollerlist_lock");
 			configBImg.ToolTip = Texts.Get("acontrollerlist_config");
+			aboutBImg.ToolTip = Texts.Get("acontrollerlist_about");
 
 			// The lock button is enabled only when jelszó is not empty.
 			if (Statics.app.beállítások.jelszó != "")
@@ -479,6 +480,13 @@ namespace EmailChecker.UserControls
 			{
 				lockBImg.IsEnabled = false;
 			}
+		}
+
+		private void aboutBImg_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			confWin = Common.Controls.CreateWindow(new AboutView(), Statics.mainWin, Texts.Get("acontrollerlist_about"));
+			confWin.Closed += new EventHandler(confWin_Closed);
+			confWin.ShowDialog();
 		}
 
 		private void lockBImg_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
