@@ -16,7 +16,6 @@ namespace ImapX.Enums
     [Flags]
     public enum MessageFetchMode
     {
-        None = 0,
         Flags = 1,
         InternalDate = 2,
         Size = 4,
