@@ -108,7 +108,7 @@ namespace Tests
             var missing = Run(false, "popuser", "poppass", 0, ac => ac.StartGetBody("no-such-uid"));
             Assert.Equal(Texts.Get("exc_not_exist"), missing.Item2.Message);
 
-            Run(false, "popuser", "poppass", 0, ac => ac.StartDelete(new List<string> { first.ID }));
+            Assert.Equal(new[] { true }, Ok<List<bool>>(Run(false, "popuser", "poppass", 0, ac => ac.StartDelete(new List<string> { first.ID }))));
             Assert.DoesNotContain(Download(false, "popuser", "poppass", 0), m => m.ID == first.ID);
             Assert.Equal(3, server.Count("popuser"));
         }

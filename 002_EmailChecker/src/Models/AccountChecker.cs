@@ -123,6 +123,7 @@ namespace EmailChecker.Models
                 {
                     isError = true;
                     error = exc.Message;
+                    try { ic.Dispose(); } catch { }
                 }
 
                 // finished is set on both success and failure. isError tells the two apart.
@@ -325,10 +326,9 @@ namespace EmailChecker.Models
                 return mailList;
             }
 
-            // In POP3 mode the client connects before the try block, so a connect failure
-            // propagates without the finally cleanup.
+            // In POP3 mode the client connects inside the try block, so the finally cleanup also
+            // runs after a connect failure.
             POP3_Client pc = new POP3_Client();
-            pc.Connect(server, port, isSSL);
 
             lastActivityTime = DateTime.Now;
             var mailList2 = new List<SimpleMailData>();
@@ -348,6 +348,7 @@ namespace EmailChecker.Models
 
             try
             {
+                pc.Connect(server, port, isSSL);
                 pc.Login(user, password);
                 int cnt = pc.Messages.Count;
                 for (int i = 0; i < cnt; i++)
@@ -575,7 +576,6 @@ namespace EmailChecker.Models
             }
 
             POP3_Client pc = new POP3_Client();
-            pc.Connect(server, port, isSSL);
 
             lastActivityTime = DateTime.Now;
             var deletedList2 = new List<bool>();
@@ -586,6 +586,7 @@ namespace EmailChecker.Models
 
             try
             {
+                pc.Connect(server, port, isSSL);
                 pc.Login(user, password);
                 int cnt = pc.Messages.Count;
                 for (int i = 0; i < cnt; i++)
@@ -600,6 +601,7 @@ namespace EmailChecker.Models
                         // POP3 deletions marked here take effect when the session ends in
                         // Disconnect below.
                         msg.MarkForDeletion();
+                        deletedList2[deleteIDList.IndexOf(msg.UID)] = true;
                         cnt2++;
                         if (cnt2 == deleteIDList.Count)
                             break;
@@ -815,7 +817,6 @@ namespace EmailChecker.Models
                 SimpleMailData smd = null;
 
                 POP3_Client pc = new POP3_Client();
-                pc.Connect(server, port, isSSL);
 
                 lastActivityTime = DateTime.Now;
 
@@ -831,6 +832,7 @@ namespace EmailChecker.Models
 
                 try
                 {
+                    pc.Connect(server, port, isSSL);
                     pc.Login(user, password);
                     int cnt = pc.Messages.Count;
                     for (int i = 0; i < cnt; i++)
@@ -847,9 +849,10 @@ namespace EmailChecker.Models
                     // the matching UID, to get the body parts.
                     header = Mail_Message.ParseFromByte(msg.MessageToByte());
 
-                            // The body view uses header.Sender, while the listing uses the first
-                            // From address. The two can show different names for the same message.
-                            smd = new SimpleMailData(msg.UID, header.Sender != null ? header.Sender.DisplayName : "", header.Sender != null ? header.Sender.Address : "", receiveTime);
+                            // The body view uses header.Sender, or the first From address as the
+                            // listing does when there is no Sender header.
+                            Mail_t_Mailbox sender = header.Sender != null ? header.Sender : (header.From != null ? header.From[0] : null);
+                            smd = new SimpleMailData(msg.UID, sender != null ? sender.DisplayName : "", sender != null ? sender.Address : "", receiveTime);
                             smd.subject = header.Subject;
 
                             smd.bodyIsHtml = !string.IsNullOrEmpty(header.BodyHtmlText);
