@@ -61,7 +61,7 @@ namespace EmailChecker.UserControls
             this.t.Elapsed += new System.Timers.ElapsedEventHandler(t_Elapsed);
 
             // A watchdog that ticks every 10 seconds. Each tick disables it, and it is enabled
-            // again only while a checker exists.
+            // again until the controller is disposed.
             this.timeoutTimer.Interval = 10000;
             this.timeoutTimer.Elapsed += new System.Timers.ElapsedEventHandler(timeoutTimer_Elapsed);
             this.timeoutTimer.Enabled = true;
@@ -83,14 +83,16 @@ namespace EmailChecker.UserControls
 
             this.nameTB.Text = EmailCímÖsszeállítás(data.felh, data.szerver);
 
+            // data.intervalSec is in seconds and the timer takes milliseconds, so 300 becomes
+            // 300000. Set even without a receive, so a later refresh polls at this interval; a
+            // running timer keeps its count.
+            if (t != null && !t.Enabled) { t.Interval = this.intervalSec * 1000; }
+
             // A receive starts only if the account is active and no download, delete, body fetch
             // or read-marking is in flight. Otherwise a running operation would be aborted by
             // InitAc.
             if (startReceive && t != null && data.aktív && !inDownload && !inDelete && !inGetBody && !inSeen)
             {
-                // data.intervalSec is in seconds and the timer takes milliseconds, so 300 becomes
-                // 300000.
-                t.Interval = this.intervalSec * 1000;
                 // Called directly so the first check runs now instead of after one full interval.
                 this.t_Elapsed(this.t, null);
             }
@@ -378,7 +380,9 @@ namespace EmailChecker.UserControls
         {
             this.timeoutTimer.Enabled = false;
             Logger.Log("AccountController - " + this.data.felh + " - timeoutTimer_Elapsed start");
-            if (this.ac != null)
+            // A local copy, because the UI thread may null ac in AbortAC during this tick.
+            AccountChecker ac = this.ac;
+            if (ac != null)
             {
                 // MinValue means no operation is running, so nothing can stall.
                 if (this.started != DateTime.MinValue)
@@ -390,7 +394,7 @@ namespace EmailChecker.UserControls
                     // 120 and 130 seconds.
                     if (elapsed.TotalSeconds > 120)
                     {
-                        if (DateTime.Now.Subtract(this.ac.lastActivityTime).TotalSeconds > 120)
+                        if (DateTime.Now.Subtract(ac.lastActivityTime).TotalSeconds > 120)
                         {
                             // The abort runs on the UI thread because AbortAC and Finished touch
                             // the controls and the in-flags.
@@ -399,8 +403,8 @@ namespace EmailChecker.UserControls
                         }
                     }
                 }
-                this.timeoutTimer.Enabled = true;
             }
+            this.timeoutTimer.Enabled = !this.isDisposed;
             Logger.Log("AccountController - " + this.data.felh + " - timeoutTimer_Elapsed end");
         }
 
