@@ -329,6 +329,7 @@ namespace EmailChecker.UserControls
 
 		public void Dispose()
 		{
+			countTimer.Dispose();
 			// Each controller is disposed before the children are cleared, because after the clear
 			// they can no longer be reached from here.
 			foreach (UIElement elem in mainGrid.Children)
@@ -396,6 +397,11 @@ namespace EmailChecker.UserControls
 				// tartalom hozzáadás
 				AccountController ac = new AccountController();
 				ac.Deleted += new AccountController.DeletedEvent(ac_Deleted);
+				ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_PreviewMouseLeftButtonDown);
+				ac.MouseMove += new MouseEventHandler(ac_MouseMove);
+				ac.DragEnter += new DragEventHandler(ac_DragEnter);
+				ac.Drop += new DragEventHandler(ac_Drop);
+				ac.AllowDrop = true;
 				ac.Init(data, true);
 				ac.HorizontalAlignment = HorizontalAlignment.Stretch;
 				ac.Margin = new Thickness(0, 5, 0, 0);
@@ -431,6 +437,11 @@ namespace EmailChecker.UserControls
 				// tartalom hozzáadás
 				AccountController ac = new AccountController();
 				ac.Deleted += new AccountController.DeletedEvent(ac_Deleted);
+				ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_PreviewMouseLeftButtonDown);
+				ac.MouseMove += new MouseEventHandler(ac_MouseMove);
+				ac.DragEnter += new DragEventHandler(ac_DragEnter);
+				ac.Drop += new DragEventHandler(ac_Drop);
+				ac.AllowDrop = true;
 				ac.Init(data, true);
 				ac.HorizontalAlignment = HorizontalAlignment.Stretch;
 				ac.Margin = new Thickness(0, 5, 0, 0);
