@@ -74,11 +74,14 @@ namespace EmailChecker {
 		}
 
 		private void ChangeIcon(bool hasEmail) {
+			// The handle made by GetHicon is released once the new icon is shown.
+			IntPtr oldHandle = nIcon.Icon.Handle;
 			if (hasEmail) {
 				nIcon.Icon = System.Drawing.Icon.FromHandle(icon2.GetHicon());
 			} else {
 				nIcon.Icon = System.Drawing.Icon.FromHandle(icon1.GetHicon());
 			}
+			Win32.DestroyIcon(oldHandle);
 			prevHasEmail = hasEmail;
 		}
 

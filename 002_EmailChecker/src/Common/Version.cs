@@ -67,9 +67,8 @@ namespace Common
                 if (ujverzio == null || ujverzio.Length == 0) throw new Exception(""); //itt valami hiba folytán nem sikerült kiértékelni a versionszámot
                 ok = true;
                 string[] jelenlegiverzio = CurrentVersion.Split('.');
-                // Parts are compared left to right and only a greater part counts; a smaller part
-                // does not stop the loop, so online 1.5.0 against current 2.0.1 is still reported
-                // as newer because 5 > 0.
+                // Parts are compared left to right; the first part that differs decides, so
+                // online 1.5.0 against current 2.0.1 is older because 1 < 2.
                 for (int i = 0; i < ujverzio.Length && i < jelenlegiverzio.Length; i++)
                 {
                     if (int.Parse(ujverzio[i]) > int.Parse(jelenlegiverzio[i]))
@@ -80,6 +79,7 @@ namespace Common
                         // int.Parse, sets ok to false.
                         throw new Exception("xxx"); //talált újabb versiót, ezért nem folytatta tovább az iterációt
                     }
+                    if (int.Parse(ujverzio[i]) < int.Parse(jelenlegiverzio[i])) throw new Exception("xxx"); //régebbi verzió, nem újabb
                 }
                 if (ujverzio.Length > jelenlegiverzio.Length) //pl. ha a jelenlegi verzió: 2.0.1 és az online verzió: 2.0.1.1, akkor a ciklus nem talál nagyobb tagot, de az online verzió több tagból áll, ezért újabbnak számít
                 {

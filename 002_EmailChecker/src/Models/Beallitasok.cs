@@ -239,9 +239,9 @@ namespace EmailChecker.Models
             {
                 try { sw1.Close(); } catch { };
                 try { fs1.Close(); } catch { };
-                // On failure only the POP3 list, password and interval are reset; IMAP accounts
-                // read so far remain.
+                // On failure both account lists, the password and the interval are reset.
                 POP3Adatok.Clear();
+                IMAPAdatok.Clear();
                 jelszó = "";
                 checkSec = 900;
                 // Rethrowing this way restarts the stack trace at this line.

@@ -198,10 +198,12 @@ namespace EmailChecker.UserControls {
         }
 
         void ac_EmailDeleted(AccountController ac, Exception exc) {
-            if (exc != null)
-                MessageBox.Show(exc.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
-            if (InitCalled != null)
-                InitCalled();
+            if (ac == this.ac) {
+                if (exc != null)
+                    MessageBox.Show(exc.Message, "", MessageBoxButton.OK, MessageBoxImage.Error);
+                if (InitCalled != null)
+                    InitCalled();
+            }
         }
 
         /// <summary>

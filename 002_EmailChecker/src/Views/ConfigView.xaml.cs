@@ -40,7 +40,7 @@ namespace EmailChecker.Views
                 tb.GotFocus += delegate(object s, RoutedEventArgs re)
                 {
                     (s as TextBox).SelectAll();
-                    e.Handled = true;
+                    re.Handled = true;
                 };
             }
             foreach (PasswordBox pb in Common.Controls.FindVisualChildren<PasswordBox>(this))
@@ -48,7 +48,7 @@ namespace EmailChecker.Views
                 pb.GotFocus += delegate(object s, RoutedEventArgs re)
                 {
                     (s as PasswordBox).SelectAll();
-                    e.Handled = true;
+                    re.Handled = true;
                 };
             }
         }

@@ -20,6 +20,7 @@ namespace EmailChecker.Views
 
         bool isNew;
         bool init;
+        string lastHost;
         Beállítások.IMAPAdat data;
 
         public ImapConfigView()
@@ -53,7 +54,7 @@ namespace EmailChecker.Views
                 tb.GotFocus += delegate(object s, RoutedEventArgs re)
                 {
                     (s as TextBox).SelectAll();
-                    e.Handled = true;
+                    re.Handled = true;
                 };
             }
             try
@@ -69,6 +70,7 @@ namespace EmailChecker.Views
             this.data = data;
             this.isNew = isNew;
             this.hostCB.Text = data.szerver;
+            this.lastHost = data.szerver;
             this.portTB.Text = data.port.ToString();
             this.sslCB.IsChecked = data.ssl;
             this.userTB.Text = data.felh;
@@ -135,11 +137,14 @@ namespace EmailChecker.Views
                 this.portTB.Text = "143";
                 this.sslCB.IsChecked = false;
             }
-            else
+            else if (isNew || hostCB.Items.Contains(lastHost))
             {
+                // Only a new account or one leaving a listed host gets the plain defaults; an
+                // edited account's own host keeps its stored port and SSL setting.
                 this.portTB.Text = "143";
                 this.sslCB.IsChecked = false;
             }
+            lastHost = hostCB.Text;
         }
 
         private void hostCB_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
