@@ -100,7 +100,6 @@ namespace EmailChecker.UserControls
 
         #region Kapcsolódás a weblapon
 
-        /* t_Elapsed */
         private void t_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             Logger.Log("AccountController - " + this.data.felh + " - t_Elapsed");
@@ -113,7 +112,6 @@ namespace EmailChecker.UserControls
             this.Dispatcher.BeginInvoke(new Action(this.StartDownload));
         }
 
-        /* StartDownload */
         private void StartDownload()
         {
             Logger.Log("AccountController - " + this.data.felh + " - StartDownload start");
@@ -189,7 +187,6 @@ namespace EmailChecker.UserControls
             Logger.Log("AccountController - " + this.data.felh + " - Dispose end");
         }
 
-        /* ac_Deleted */
         private void ac_Deleted(AccountChecker ac, List<bool> okList, Exception exc)
         {
             // Runs on the checker's thread, hence the lock on the error list and the dispatch to
@@ -213,7 +210,6 @@ namespace EmailChecker.UserControls
             this.t_Elapsed(this.t, null);
         }
 
-        /* ac_BodyDownloaded */
         private void ac_BodyDownloaded(AccountChecker ac, SimpleMailData smd, Exception exc)
         {
             if (exc != null) { lock (lockObjErr) { this.errorList.Add(new ErrorStruct(DateTime.Now, exc.Message, ErrorStruct.ErrorType.download)); } }
@@ -288,7 +284,6 @@ namespace EmailChecker.UserControls
 
         #region Gombok
 
-        /* editBImg_MouseLeftButtonUp */
         private void editBImg_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             if (data is Beállítások.IMAPAdat)
@@ -350,7 +345,6 @@ namespace EmailChecker.UserControls
             this.confWin.Close();
         }
 
-        /* refreshBImg_MouseLeftButtonUp */
         private void refreshBImg_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // Ignored while a delete, body fetch or read-marking is running, or when the account
@@ -363,7 +357,6 @@ namespace EmailChecker.UserControls
             else { AbortAC(); Finished(); }
         }
 
-        /* watchBImg_MouseLeftButtonUp */
         private void watchBImg_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // The internal list is passed while lockObj is held, so it cannot be replaced during
@@ -375,7 +368,6 @@ namespace EmailChecker.UserControls
 
         #region Időzítő
 
-        /* timeoutTimer_Elapsed */
         private void timeoutTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             this.timeoutTimer.Enabled = false;
@@ -421,7 +413,6 @@ namespace EmailChecker.UserControls
 
         #region Segéd
 
-        /* EmailCímÖsszeállítás */
         protected string EmailCímÖsszeállítás(string felhnév, string szerver)
         {
             // A name with "@" after its first character is already treated as a full address.
