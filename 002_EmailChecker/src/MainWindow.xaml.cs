@@ -29,8 +29,8 @@ namespace EmailChecker {
 		bool isLocked;
 		Thread lastInitCheckerThread;
 		System.Windows.Forms.NotifyIcon nIcon = new System.Windows.Forms.NotifyIcon();
-		System.Drawing.Bitmap icon1;
-		System.Drawing.Bitmap icon2;
+		System.Drawing.Bitmap noEmailIcon;
+		System.Drawing.Bitmap emailIcon;
 		bool prevHasEmail;
 		DateTime lastEmailListInit = DateTime.Now;
 		Reklám reklám;
@@ -48,11 +48,11 @@ namespace EmailChecker {
 			acList.EmailCount += new AccountControllerList.EmailCountEvent(acList_EmailCount);
 			acList.AccountDeleted += new AccountControllerList.AccountDeletedEvent(acList_AccountDeleted);
 			StreamResourceInfo r1 = System.Windows.Application.GetResourceStream(new System.Uri("pack://application:,,,/" + Assembly.GetExecutingAssembly().GetName().Name + ";component/Images/envelope_ws.png", UriKind.Absolute));
-			icon1 = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(r1.Stream);
+			noEmailIcon = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(r1.Stream);
 			StreamResourceInfo r2 = System.Windows.Application.GetResourceStream(new System.Uri("pack://application:,,,/" + Assembly.GetExecutingAssembly().GetName().Name + ";component/Images/envelope.png", UriKind.Absolute));
-			icon2 = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(r2.Stream);
-			// icon1 means no mail and icon2 means mail; the tray starts in the no-mail state.
-			nIcon.Icon = System.Drawing.Icon.FromHandle(icon1.GetHicon());
+			emailIcon = (System.Drawing.Bitmap)System.Drawing.Image.FromStream(r2.Stream);
+			// The tray starts in the no-mail state.
+			nIcon.Icon = System.Drawing.Icon.FromHandle(noEmailIcon.GetHicon());
 			nIcon.Text = Texts.Get("appname");
 			nIcon.Click += new System.EventHandler(nIcon_Click);
 			nIcon.DoubleClick += new System.EventHandler(nIcon_Click);
@@ -77,9 +77,9 @@ namespace EmailChecker {
 			// The handle made by GetHicon is released once the new icon is shown.
 			IntPtr oldHandle = nIcon.Icon.Handle;
 			if (hasEmail) {
-				nIcon.Icon = System.Drawing.Icon.FromHandle(icon2.GetHicon());
+				nIcon.Icon = System.Drawing.Icon.FromHandle(emailIcon.GetHicon());
 			} else {
-				nIcon.Icon = System.Drawing.Icon.FromHandle(icon1.GetHicon());
+				nIcon.Icon = System.Drawing.Icon.FromHandle(noEmailIcon.GetHicon());
 			}
 			Win32.DestroyIcon(oldHandle);
 			prevHasEmail = hasEmail;

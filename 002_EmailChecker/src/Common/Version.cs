@@ -1,14 +1,7 @@
 using System;
 using System.Reflection;
-using System.Security.Principal;
 using System.Text.RegularExpressions;
-using System.Windows;
-using System.Windows.Media.Animation;
-using Microsoft.Win32;
 using System.Threading;
-using Common;
-using ImapX;
-using System.IO.Compression;
 
 namespace Common
 {
@@ -53,8 +46,8 @@ namespace Common
                 ver = wc.DownloadString("http://updates.example/verzio.html");
                 if (ver.IndexOf("<verzioo>") == -1) //nem közvetlenül a verziót tartalmazó oldal jött vissza, ezért a benne lévő linket követi
                 {
-                    Regex ragex = new Regex("<a .*?href=\"(.*?)\"");
-                    Match m = ragex.Match(ver);
+                    Regex regex = new Regex("<a .*?href=\"(.*?)\"");
+                    Match m = regex.Match(ver);
                     if (!m.Success) throw new Exception("");
                     ver = wc.DownloadString(m.Groups[1].Value);
                     if (ver.IndexOf("<verzioo>") == -1) throw new Exception("");
