@@ -845,9 +845,9 @@ namespace EmailChecker.Models
 
                         if (msg.UID == getBodyID)
                         {
-                    // The first parse read only headers. The whole message is downloaded only for
-                    // the matching UID, to get the body parts.
-                    header = Mail_Message.ParseFromByte(msg.MessageToByte());
+                            // The first parse read only headers. The whole message is downloaded only
+                            // for the matching UID, to get the body parts.
+                            header = Mail_Message.ParseFromByte(msg.MessageToByte());
 
                             // The body view uses header.Sender, or the first From address as the
                             // listing does when there is no Sender header.

@@ -247,7 +247,7 @@ namespace EmailChecker.Models
                 // Rethrowing this way restarts the stack trace at this line.
                 throw ex;
             }
-            //autostart olvasása rendszerbõl
+            //autostart olvasása rendszerből
             autostart = false;
             try
             {

@@ -57,8 +57,7 @@ namespace EmailChecker.Models
             {
                 // Orders errors oldest first by time only; equal times compare as 0 and null
                 // entries are not handled.
-                int result = DateTime.Compare(d1.time, d2.time);
-                return result;
+                return DateTime.Compare(d1.time, d2.time);
             }
         }
         public enum ErrorType { list, delete, download, seen, none };

@@ -1,7 +1,4 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
-using Microsoft.Win32;
 
 namespace EmailChecker.Models
 {

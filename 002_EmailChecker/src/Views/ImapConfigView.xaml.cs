@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Common;
 using EmailChecker.Models;
-using ImapX;
 
 namespace EmailChecker.Views
 {
