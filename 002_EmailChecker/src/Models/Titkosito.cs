@@ -15,14 +15,14 @@ namespace EmailChecker.Models
         /// </summary>
         /// <param name="inputData">Rawbyte bemenet</param>
         /// <param name="pwd">jelszó</param>
-        /// <param name="value">IV</param>
+        /// <param name="iv">IV</param>
         /// <returns></returns>
-        private byte[] Encrypt(byte[] inputData, byte[] pwd, byte[] value)
+        private byte[] Encrypt(byte[] inputData, byte[] pwd, byte[] iv)
         {
             System.IO.MemoryStream StreamMemory = new System.IO.MemoryStream();
             System.Security.Cryptography.Rijndael Rijndael = System.Security.Cryptography.Rijndael.Create();
             Rijndael.Key = pwd;
-            Rijndael.IV = value;
+            Rijndael.IV = iv;
 
             System.Security.Cryptography.CryptoStream CryptoStream =
                 new System.Security.Cryptography.CryptoStream(StreamMemory,
@@ -70,25 +70,25 @@ namespace EmailChecker.Models
         /// <summary>
         /// Decryptel az adaton
         /// </summary>
-        /// <param name="outputData"></param>
+        /// <param name="encryptedData"></param>
         /// <param name="pwd"></param>
-        /// <param name="value"></param>
+        /// <param name="iv"></param>
         /// <returns></returns>
-        private byte[] Decrypt(byte[] outputData, byte[] pwd, byte[] value)
+        private byte[] Decrypt(byte[] encryptedData, byte[] pwd, byte[] iv)
         {
             System.IO.MemoryStream StreamMemory = new System.IO.MemoryStream();
             System.Security.Cryptography.Rijndael Rijndael = System.Security.Cryptography.Rijndael.Create();
             Rijndael.Key = pwd;
-            Rijndael.IV = value;
+            Rijndael.IV = iv;
 
             System.Security.Cryptography.CryptoStream CryptoStream = new System.Security.Cryptography.CryptoStream(
                 StreamMemory, Rijndael.CreateDecryptor(),
                     System.Security.Cryptography.CryptoStreamMode.Write);
-            CryptoStream.Write(outputData, 0, outputData.Length);
+            CryptoStream.Write(encryptedData, 0, encryptedData.Length);
             CryptoStream.Close();
 
-            byte[] encryptedData = StreamMemory.ToArray();
-            return encryptedData;
+            byte[] decryptedData = StreamMemory.ToArray();
+            return decryptedData;
         }
 
         /// <summary>

@@ -107,7 +107,7 @@ namespace EmailChecker.UserControls
 					{
 						ac = new AccountController();
 						ac.Deleted += new AccountController.DeletedEvent(ac_Deleted);
-						ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_PreviewMouseLeftButtonDown);
+						ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_MouseLeftButtonDown);
 						ac.MouseMove += new MouseEventHandler(ac_MouseMove);
 						ac.DragEnter += new DragEventHandler(ac_DragEnter);
 						ac.Drop += new DragEventHandler(ac_Drop);
@@ -151,7 +151,7 @@ namespace EmailChecker.UserControls
 					{
 						ac = new AccountController();
 						ac.Deleted += new AccountController.DeletedEvent(ac_Deleted);
-						ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_PreviewMouseLeftButtonDown);
+						ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_MouseLeftButtonDown);
 						ac.MouseMove += new MouseEventHandler(ac_MouseMove);
 						ac.DragEnter += new DragEventHandler(ac_DragEnter);
 						ac.Drop += new DragEventHandler(ac_Drop);
@@ -235,7 +235,7 @@ namespace EmailChecker.UserControls
 
 
 		Point dragStartPoint;
-		private void ac_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		private void ac_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{
 			// The position is taken relative to the window (null), the same reference that
 			// ac_MouseMove uses, so the difference is comparable.
@@ -397,7 +397,7 @@ namespace EmailChecker.UserControls
 				// tartalom hozzáadás
 				AccountController ac = new AccountController();
 				ac.Deleted += new AccountController.DeletedEvent(ac_Deleted);
-				ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_PreviewMouseLeftButtonDown);
+				ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_MouseLeftButtonDown);
 				ac.MouseMove += new MouseEventHandler(ac_MouseMove);
 				ac.DragEnter += new DragEventHandler(ac_DragEnter);
 				ac.Drop += new DragEventHandler(ac_Drop);
@@ -437,7 +437,7 @@ namespace EmailChecker.UserControls
 				// tartalom hozzáadás
 				AccountController ac = new AccountController();
 				ac.Deleted += new AccountController.DeletedEvent(ac_Deleted);
-				ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_PreviewMouseLeftButtonDown);
+				ac.MouseLeftButtonDown += new MouseButtonEventHandler(ac_MouseLeftButtonDown);
 				ac.MouseMove += new MouseEventHandler(ac_MouseMove);
 				ac.DragEnter += new DragEventHandler(ac_DragEnter);
 				ac.Drop += new DragEventHandler(ac_Drop);
